@@ -23,9 +23,20 @@ namespace GuildPackExample
             Print(StartGame(Materials));
             plugin.GetComponent<GuildPackPlugin>().Config.SettingChanged += (_, e) =>
                 Console.WriteLine($"Setting changed: {e.ChangedSetting.Definition.Key} = {e.ChangedSetting.BoxedValue}");
+            if (args.Length > 1 && args[1] == "server")
+            {
+                ZNet.StartServer(int.Parse(args[2]));
+                Console.WriteLine($"Listening on port {args[2]}");
+            }
+            else if (args.Length > 1)
+            {
+                ZNet.Connect(args[2], int.Parse(args[3]));
+                Console.WriteLine($"Connected to {args[2]}:{args[3]}");
+            }
             while (Console.ReadLine() != null)
             {
             }
+            ZNet.instance?.Shutdown();
             Object.Destroy(plugin);
         }
 

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using BepInEx.Configuration;
 using GuildPack;
 using GuildPackExample;
+using ServerSync;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -134,6 +136,37 @@ namespace GuildPack.Tests
             WaitFor(() => log.ToString().Contains("[Error:GuildPack] Please check your config entries for spelling and format!"));
             Assert.Contains("[Error:GuildPack] There was an issue loading your quaririx.GuildPack.cfg", log.ToString());
             Assert.True(_loaded.ForceServerConfig.Value);
+        }
+
+        [Fact]
+        public void PeersBelowTheMinimumVersionAreRefusedOnEitherSide()
+        {
+            const string refusal = "[Warning:ServerSync] Disconnecting a peer with GuildPack version 0.0.1: 0.0.2 or later is required";
+            ConfigSync configSync = (ConfigSync)typeof(GuildPackPlugin).GetField("ConfigSync", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+            configSync.CurrentVersion = "0.0.1";
+            try
+            {
+                string port = ExampleProcess.FreePort();
+                ExampleProcess server = new(null, "server", port);
+                server.WaitFor("Listening on port");
+                ZNet client = ZNet.Connect("127.0.0.1", int.Parse(port));
+                server.WaitFor(refusal);
+                WaitFor(() => client.GetPeers().Count == 0);
+                client.Shutdown();
+                server.Stop();
+
+                port = ExampleProcess.FreePort();
+                ZNet olderServer = ZNet.StartServer(int.Parse(port));
+                ExampleProcess newerClient = new(null, "client", "127.0.0.1", port);
+                newerClient.WaitFor(refusal);
+                WaitFor(() => olderServer.GetPeers().Count == 0);
+                newerClient.Stop();
+                olderServer.Shutdown();
+            }
+            finally
+            {
+                configSync.CurrentVersion = GuildPackPlugin.ModVersion;
+            }
         }
 
         [Fact]
