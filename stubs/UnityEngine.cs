@@ -30,13 +30,12 @@ namespace UnityEngine
     {
         internal readonly List<MonoBehaviour> Components = new();
         private readonly List<MonoBehaviour> _notAwake = new();
+        private bool _active = true;
 
         public GameObject(string name)
         {
             this.name = name;
         }
-
-        public bool activeSelf { get; private set; } = true;
 
         public T AddComponent<T>() where T : MonoBehaviour => (T)AddComponent(typeof(T));
 
@@ -45,7 +44,7 @@ namespace UnityEngine
             MonoBehaviour component = (MonoBehaviour)Activator.CreateInstance(componentType)!;
             component.gameObject = this;
             Components.Add(component);
-            if (activeSelf) Call(component, "Awake");
+            if (_active) Call(component, "Awake");
             else _notAwake.Add(component);
             return component;
         }
@@ -54,7 +53,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            activeSelf = value;
+            _active = value;
             if (!value) return;
             MonoBehaviour[] waking = _notAwake.ToArray();
             _notAwake.Clear();
