@@ -87,11 +87,11 @@ internal class ConfigSync
 	// Only a server passes values on, so values applied from a server are not sent again.
 	private void SendToPeers()
 	{
-		if (ZNet.instance?.IsServer() != true)
+		if (ZNet.instance is not { } net || !net.IsServer())
 		{
 			return;
 		}
-		foreach (ZNetPeer peer in ZNet.instance.GetPeers())
+		foreach (ZNetPeer peer in net.GetPeers())
 		{
 			SendValues(peer.m_rpc);
 		}
