@@ -53,63 +53,63 @@ namespace GuildPack
             // Each piece is loaded by prefab name from the clanpack asset bundle in the assets
             // folder, so the name must match the prefab exactly. All eight banners share one
             // recipe.
-            var Flag = new PieceManager.BuildPiece("clanpack", "BannerBlack", "assets");
-            Flag.Name.English("Banner Black");
-            Flag.Description.English("A Sons of Odin Guild Banner.");
+            var Banner = new PieceManager.BuildPiece("clanpack", "BannerBlack", "assets");
+            Banner.Name.English("Banner Black");
+            Banner.Description.English("A Sons of Odin Guild Banner.");
             // The false third argument keeps these materials from being refunded when the piece is
             // removed.
-            Flag.RequiredItems.Add("Bronze", 1, false);
-            Flag.RequiredItems.Add("Iron", 1, false);
-            Flag.RequiredItems.Add("DeerHide", 4, false);
+            Banner.RequiredItems.Add("Bronze", 1, false);
+            Banner.RequiredItems.Add("Iron", 1, false);
+            Banner.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag1 = new PieceManager.BuildPiece("clanpack", "BannerBlue", "assets");
-            Flag1.Name.English("Banner Blue");
-            Flag1.Description.English("A Cruzaders Guild Banner.");
-            Flag1.RequiredItems.Add("Bronze", 1, false);
-            Flag1.RequiredItems.Add("Iron", 1, false);
-            Flag1.RequiredItems.Add("DeerHide", 4, false);
+            var Banner1 = new PieceManager.BuildPiece("clanpack", "BannerBlue", "assets");
+            Banner1.Name.English("Banner Blue");
+            Banner1.Description.English("A Cruzaders Guild Banner.");
+            Banner1.RequiredItems.Add("Bronze", 1, false);
+            Banner1.RequiredItems.Add("Iron", 1, false);
+            Banner1.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag2 = new PieceManager.BuildPiece("clanpack", "BannerGreen", "assets");
-            Flag2.Name.English("Banner Green");
-            Flag2.Description.English("A Varegues Guild Banner.");
-            Flag2.RequiredItems.Add("Bronze", 1, false);
-            Flag2.RequiredItems.Add("Iron", 1, false);
-            Flag2.RequiredItems.Add("DeerHide", 4, false);
+            var Banner2 = new PieceManager.BuildPiece("clanpack", "BannerGreen", "assets");
+            Banner2.Name.English("Banner Green");
+            Banner2.Description.English("A Varegues Guild Banner.");
+            Banner2.RequiredItems.Add("Bronze", 1, false);
+            Banner2.RequiredItems.Add("Iron", 1, false);
+            Banner2.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag4 = new PieceManager.BuildPiece("clanpack", "BannerGrey", "assets");
-            Flag4.Name.English("Banner Grey");
-            Flag4.Description.English("A Fenrirs Guild Banner.");
-            Flag4.RequiredItems.Add("Bronze", 1, false);
-            Flag4.RequiredItems.Add("Iron", 1, false);
-            Flag4.RequiredItems.Add("DeerHide", 4, false);
+            var Banner4 = new PieceManager.BuildPiece("clanpack", "BannerGrey", "assets");
+            Banner4.Name.English("Banner Grey");
+            Banner4.Description.English("A Fenrirs Guild Banner.");
+            Banner4.RequiredItems.Add("Bronze", 1, false);
+            Banner4.RequiredItems.Add("Iron", 1, false);
+            Banner4.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag5 = new PieceManager.BuildPiece("clanpack", "BannerPink", "assets");
-            Flag5.Name.English("Banner Pink");
-            Flag5.Description.English("A Traders Guild Banner.");
-            Flag5.RequiredItems.Add("Bronze", 1, false);
-            Flag5.RequiredItems.Add("Iron", 1, false);
-            Flag5.RequiredItems.Add("DeerHide", 4, false);
+            var Banner5 = new PieceManager.BuildPiece("clanpack", "BannerPink", "assets");
+            Banner5.Name.English("Banner Pink");
+            Banner5.Description.English("A Traders Guild Banner.");
+            Banner5.RequiredItems.Add("Bronze", 1, false);
+            Banner5.RequiredItems.Add("Iron", 1, false);
+            Banner5.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag6 = new PieceManager.BuildPiece("clanpack", "BannerPurple", "assets");
-            Flag6.Name.English("Banner Purple");
-            Flag6.Description.English("A Valkyrians Guild Banner.");
-            Flag6.RequiredItems.Add("Bronze", 1, false);
-            Flag6.RequiredItems.Add("Iron", 1, false);
-            Flag6.RequiredItems.Add("DeerHide", 4, false);
+            var Banner6 = new PieceManager.BuildPiece("clanpack", "BannerPurple", "assets");
+            Banner6.Name.English("Banner Purple");
+            Banner6.Description.English("A Valkyrians Guild Banner.");
+            Banner6.RequiredItems.Add("Bronze", 1, false);
+            Banner6.RequiredItems.Add("Iron", 1, false);
+            Banner6.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag8 = new PieceManager.BuildPiece("clanpack", "BannerRed", "assets");
-            Flag8.Name.English("Banner Red");
-            Flag8.Description.English("A Dragons Guild Banner.");
-            Flag8.RequiredItems.Add("Bronze", 1, false);
-            Flag8.RequiredItems.Add("Iron", 1, false);
-            Flag8.RequiredItems.Add("DeerHide", 4, false);
+            var Banner8 = new PieceManager.BuildPiece("clanpack", "BannerRed", "assets");
+            Banner8.Name.English("Banner Red");
+            Banner8.Description.English("A Dragons Guild Banner.");
+            Banner8.RequiredItems.Add("Bronze", 1, false);
+            Banner8.RequiredItems.Add("Iron", 1, false);
+            Banner8.RequiredItems.Add("DeerHide", 4, false);
 
-            var Flag9 = new PieceManager.BuildPiece("clanpack", "BannerYellow", "assets");
-            Flag9.Name.English("Banner Yellow");
-            Flag9.Description.English("A Ravens Guild Banner.");
-            Flag9.RequiredItems.Add("Bronze", 1, false);
-            Flag9.RequiredItems.Add("Iron", 1, false);
-            Flag9.RequiredItems.Add("DeerHide", 4, false);
+            var Banner9 = new PieceManager.BuildPiece("clanpack", "BannerYellow", "assets");
+            Banner9.Name.English("Banner Yellow");
+            Banner9.Description.English("A Ravens Guild Banner.");
+            Banner9.RequiredItems.Add("Bronze", 1, false);
+            Banner9.RequiredItems.Add("Iron", 1, false);
+            Banner9.RequiredItems.Add("DeerHide", 4, false);
 
             // Flags use the same colour set as the banners but cost more: 2 Bronze, 2 Iron and 5
             // DeerHide each.
