@@ -5,7 +5,7 @@ namespace ServerSync;
 
 internal abstract class CustomSyncedValueBase
 {
-	public event Action? ValueChanged = null!;
+	public event Action? ValueChanged;
 	
 	public object? LocalBaseValue;
 
